@@ -109,5 +109,42 @@ Empty(new XlsToDbfConverter().GetSheetNames(bad,false));
 Throws<WorkbookException>(()=>new XlsReader().Open(bad));
 Convert("sample.xlsx","Fruit",bad,false);
 }
+[Xunit.Fact]
+public void WindowRunsEachJob(){
+System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+MainForm form=new MainForm();
+form.input.Text=System.IO.Path.GetFullPath("sample.xlsx");
+Equal(new object[]{"Fruit","Other"},System.Linq.Enumerable.Cast<object>(form.sheets.Items));
+Equal(System.IO.Path.GetFullPath("sample.dbf"),form.output.Text);
+string output=form.output.Text=Temp();
+Equal("0 records written to "+output,Run(form,true));
+Single(Dump(output));
+string said=null;
+form.ask=(text,caption,buttons)=>{
+said=text;
+return System.Windows.Forms.DialogResult.Cancel;
+};
+StartsWith("Skipped",Run(form,false));
+Equal(output+" exists. Yes: overwrite it, No: append to it, Cancel: skip.",said);
+AppContext.ConversionSettings.ExistingFile=Conversion.ExistingFileAction.overwriteType;
+Equal("3 records written to "+output,Run(form,false));
+AppContext.ConversionSettings.ExistingFile=Conversion.ExistingFileAction.useType;
+Run(form,false);
+Equal(7,Dump(output).Count);
+AppContext.ConversionSettings.ExistingFile=Conversion.ExistingFileAction.uniqueType;
+EndsWith("_1.dbf",Run(form,false));
+StartsWith("Stopped: ",Run(form,false,true));
+form.input.Text="";
+Run(form,false);
+Equal("Choose an input workbook and a sheet.",said);
+}
+private static string Run(MainForm form,bool headerOnly,bool stop=false){
+form.Start(headerOnly);
+form.converter.Stopped=stop;
+while(form.worker.IsBusy){
+System.Windows.Forms.Application.DoEvents();
+}
+return form.status.Text;
+}
 }
 }
