@@ -8,40 +8,40 @@ public WorkbookException(string message,System.Exception inner):base(message,inn
 }
 internal class Cell{
 public readonly object Value;
-public readonly int Format;
+private readonly int format;
 public readonly bool Date;
 public Cell(object value,int format){
-Format=format;
+this.format=format;
 Date=value is System.DateTime;
 Value=Date?((System.DateTime)value).ToOADate():value;
 }
 public int FormatIndex(){
-return Format;
+return format;
 }
 }
 internal class Worksheet{
 private readonly string name;
 private int columns;
-private readonly System.Collections.Generic.List<Cell[]>Rows;
+private readonly System.Collections.Generic.List<Cell[]>rows;
 public Worksheet(string name,int capacity){
 this.name=name;
-Rows=new System.Collections.Generic.List<Cell[]>(capacity);
+rows=new System.Collections.Generic.List<Cell[]>(capacity);
 }
 internal void Add(Cell[]row){
-Rows.Add(row);
+rows.Add(row);
 columns=System.Math.Max(columns,row.Length);
 }
 public string Name(){
 return name;
 }
 public int RowCount(){
-return Rows.Count;
+return rows.Count;
 }
 public int ColumnCount(){
 return columns;
 }
 public Cell GetCell(int row,int col){
-return row<Rows.Count&&col<Rows[row].Length?Rows[row][col]:new Cell(null,0);
+return row<rows.Count&&col<rows[row].Length?rows[row][col]:new Cell(null,0);
 }
 public CellType GetCellType(int row,int col){
 object value=GetCell(row,col).Value;
