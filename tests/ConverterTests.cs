@@ -71,6 +71,8 @@ settings.ColumnTypes=new[]{"C","D"};
 Equal(new[]{"CODE C2.0|DATE_TEXT D8.0|","A1|20240115|","B2|20231231|"},Dump(Convert("sample.xlsx","Other")));
 settings.DateFormat=1;
 Equal("A1|        |",Dump(Convert("sample.xlsx","Other"))[1]);
+settings.StartRow=1;
+Equal(new[]{"A1 C2.0|FLD_0002 D8.0|","B2|        |"},Dump(Convert("sample.xlsx","Other")));
 }
 [Xunit.Fact]
 public void SecondRunAppends(){
