@@ -102,7 +102,7 @@ return path;
 Conversion.ExistingFileAction action=AppContext.ConversionSettings.ExistingFile;
 if(action==Conversion.ExistingFileAction.askType){
 System.Windows.Forms.DialogResult answer=ask(path+" exists. Yes: overwrite it, No: append to it, Cancel: skip.",Text,System.Windows.Forms.MessageBoxButtons.YesNoCancel);
-action=(Conversion.ExistingFileAction)(answer==System.Windows.Forms.DialogResult.Yes?0:answer==System.Windows.Forms.DialogResult.No?1:2);
+action=answer==System.Windows.Forms.DialogResult.Yes?Conversion.ExistingFileAction.overwriteType:answer==System.Windows.Forms.DialogResult.No?Conversion.ExistingFileAction.useType:Conversion.ExistingFileAction.skipType;
 }
 switch(action){
 case Conversion.ExistingFileAction.overwriteType:
